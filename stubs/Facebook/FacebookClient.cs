@@ -33,13 +33,13 @@ namespace Facebook
         {
             string graph = Environment.GetEnvironmentVariable("FACEBOOK_GRAPH_URL") ?? "https://graph.facebook.com/";
             using (var web = new WebClient())
-                return web.DownloadString(graph + path + "?access_token=" + Uri.EscapeDataString(AccessToken ?? ""));
+                return web.DownloadString(graph + path + "?access_token=" + Uri.EscapeDataString(AccessToken));
         }
 
         private static Uri WithQuery(string address, IDictionary<string, object> parameters)
         {
             return new Uri(address + "?" + string.Join("&", parameters.Select(p =>
-                Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(Convert.ToString(p.Value) ?? ""))));
+                Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(Convert.ToString(p.Value)))));
         }
     }
 }

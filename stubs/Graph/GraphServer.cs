@@ -27,11 +27,6 @@ namespace Graph
             new Thread(Serve) { IsBackground = true }.Start();
         }
 
-        public void Stop()
-        {
-            listener.Close();
-        }
-
         private void Serve()
         {
             while (listener.IsListening)
