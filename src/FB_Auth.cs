@@ -42,7 +42,7 @@ namespace FB
         public Uri Login_FB()
         {
             service.AppId = "YOUR_APP_ID";
-            service.AppSecret = "YOUR_APP_SECRET";
+            service.AppSecret = Environment.GetEnvironmentVariable("FACEBOOK_APP_SECRET");
 
             var loginParameters = new Dictionary<string, object>();
             loginParameters["client_id"] = service.AppId;
@@ -110,12 +110,12 @@ namespace FB
                     delim[0] = ':';
                     string[] w0 = w.Split(delim);
                     // Requiring exactly two parts skips any piece whose value itself contains a
-                    // colon; "\"email\":\"x\"" splits into two parts and yields x once the quotes
-                    // are stripped.
+                    // colon; "\"email\":\"x\"" splits into two parts and yields x once the quotes,
+                    // and the object's closing brace when email is its last field, are stripped.
                     if (w0.Length == 2)
                     {
                         ret = w0[1];
-                        ret = ret.Replace("\"", "");
+                        ret = ret.Replace("\"", "").TrimEnd('}');
                         break;
                     }
                 }

@@ -41,7 +41,7 @@ namespace Graph
                 context.Response.StatusCode = 400;
                 if (context.Request.Url.AbsolutePath.EndsWith("/me") && index != -1)
                 {
-                    body = "{\"email\":\"" + users[index].Value + "\",\"id\":\"" + (index + 1) + "\"}";
+                    body = "{\"id\":\"" + (index + 1) + "\",\"email\":\"" + users[index].Value + "\"}";
                     context.Response.StatusCode = 200;
                 }
                 byte[] bytes = Encoding.UTF8.GetBytes(body);
