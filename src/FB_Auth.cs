@@ -9,7 +9,6 @@
 using System;
 using System.Collections.Generic;
 using Facebook;
-using System.Collections.Generic;
 using Microsoft.Win32;
 
 namespace FB
