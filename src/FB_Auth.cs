@@ -107,13 +107,13 @@ namespace FB
                 if (w.IndexOf("email") != -1)
                 {
                     delim[0] = ':';
-                    string[] w0 = w.Split(delim);
+                    string[] pair = w.Split(delim);
                     // Requiring exactly two parts skips any piece whose value itself contains a
                     // colon; "\"email\":\"x\"" splits into two parts and yields x once the quotes,
                     // and the object's closing brace when email is its last field, are stripped.
-                    if (w0.Length == 2)
+                    if (pair.Length == 2)
                     {
-                        ret = w0[1];
+                        ret = pair[1];
                         ret = ret.Replace("\"", "").TrimEnd('}');
                         break;
                     }
@@ -124,18 +124,18 @@ namespace FB
         }
 
 
-        private string Get_AccessToken(string Success_Uri)
+        private string Get_AccessToken(string Uri_Fragment)
         {
             string ret = "";
             // For "#access_token=abc&expires_in=60", s is 13 and e is 17, so the substring after
             // s++ is "abc"; a fragment with no '&' yields an empty token.
-            int s = Success_Uri.IndexOf("=");
-            int e = Success_Uri.IndexOf("&");
+            int s = Uri_Fragment.IndexOf("=");
+            int e = Uri_Fragment.IndexOf("&");
 
             if (s != -1 && e != -1)
             {
                 s++;
-                ret = Success_Uri.Substring(s, e - s);
+                ret = Uri_Fragment.Substring(s, e - s);
             }
 
             return ret;
